@@ -1,0 +1,13 @@
+namespace System.Net  
+{
+    public enum FilterEnum  
+    {
+        All = 0,
+        Usable = 1
+    }  
+
+    public interface ICidrGuess  
+    {
+        bool TryGuessCidr(string ip, out byte cidr);
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace teldavik.dns.DnsWatcher
+{
+    public class DnsChangedEventArgs : EventArgs
+    {
+        public DnsChangedEventArgs()
+        {
+        }
+
+    }
+}
