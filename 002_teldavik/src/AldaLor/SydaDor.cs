@@ -33,7 +33,7 @@ namespace AldaLor
         protected override void OnStart(string[] args)
         {
             _dnsConfigManager = (DnsConfigManagerWin) DnsConfigManagerWin.getInstance(DnsConfigManager.RunMode.Service, null);
-            teldavik.dns.Config.SydaDorConfiguration c = SydaDorConfiguration.getInstance("AldaLor");
+            teldavik.dns.Config.SydaDorConfiguration c = SydaDorConfiguration.getInstance("AldaLor", "public");
             c.loadFromFile("__default__");
             //read regkey
             // HKEY_LOCAL_MACHINE\SOFTWARE\TeldaVik\SydaDor
@@ -147,7 +147,7 @@ namespace AldaLor
             }
 
 
-            _dnsConfigManager.setDnsForAge(a,"AldaLor",eventLog1);
+            _dnsConfigManager.setDnsForAge(a,"AldaLor","public",eventLog1);
         }
     }
 }

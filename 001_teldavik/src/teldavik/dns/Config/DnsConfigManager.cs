@@ -106,7 +106,7 @@ namespace teldavik.dns.Config
                     }
                     if (hasTeldavikLeftover == true)
                     {
-                        Profile.Profile backupProfile = ProfileManager.getInstance().BackupConfiguration;
+                        DnsConfiguration backupProfile = ProfileManager.getInstance().BackupConfiguration;
                         foreach (
                             KeyValuePair<string, DnsConfigRow> row 
                                 in 

@@ -29,7 +29,7 @@ namespace teldavik.dns.Config
             _dnsConfigMode = AutoDetectIPs();
             _configs = new Dictionary<Profile.Profile.AgeDefinition, List<string>>();
             initDnsSet(premiumSet);
-            loadFromFile(defaultFolder);
+            loadFromFile();
         }
         public static SydaDorConfiguration getInstance(string defaultFolder, string premiumSet)
         {
@@ -162,7 +162,7 @@ namespace teldavik.dns.Config
                 // load from file
                 if (filename == "__default__")
                 {
-                    filename = _defaultFolder + "dnsconfig.json";
+                    filename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _defaultFolder, "dnsconfig.json");
                 }
                 data = System.IO.File.ReadAllText(filename);
             }
