@@ -5,12 +5,13 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 bin="bin${BUILD_TAG:+-$BUILD_TAG}/Debug"
-projects="${TEST_PROJECTS:-tests/AldaLor.Tests}"
+projects="${TEST_PROJECTS:-tests/AldaLor.Tests tests/BrisaNex.Tests}"
 for p in $projects; do dotnet build -nologo -v q "$p" >/dev/null || dotnet build -nologo -v q "$p"; done
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 run=$(mktemp -d)
-trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$run"' EXIT
-mkdir -p "$run/home" "$run/registry" "$run/state" "$run/eventlog"
+trap 'jobs -p | xargs -r kill; rm -rf "$run"' EXIT
+# Windows always has the user's Run key
+mkdir -p "$run/home/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/run" "$run/registry" "$run/state" "$run/eventlog"
 export HOME="$run/home" MONO_REGISTRY_PATH="$run/registry" STUBS_STATE_DIR="$run/state" MONO_EVENTLOG_TYPE="local:$run/eventlog"
 if [ -z "${DISPLAY:-}" ]; then
   export DISPLAY=":$((100 + RANDOM % 800))"

@@ -204,7 +204,7 @@ namespace BrisaNex
         }
         protected System.Diagnostics.EventLog getLogger()
         {
-            return null;
+            return new System.Diagnostics.EventLog("TeldaVik", ".", "TeldaVik");
         }
 
         /// <summary>
@@ -472,6 +472,14 @@ namespace BrisaNex
 
         public void ShowDeactivationTooltip(string tipText, string tipTitle = "Sicheres Netzwerk erkannt")
         {
+            if (this._accessibilityHelper.IsScreenreaderActive)
+            {
+                this._accessibilityHelper.readTextToSpeech("TeldaVik Benachrichtigung!  " + tipTitle + " " + tipText.Replace("\n", " "));
+            }
+            else
+            {
+                this._trayIcon.ShowBalloonTip(AccessibilityHelper.NotificationsDuration * 1000, tipTitle, tipText, ToolTipIcon.Info);
+            }
         }
 
         private void mnuLoginChild(object sender, EventArgs e)
@@ -492,7 +500,7 @@ namespace BrisaNex
         /// </summary>
         private void mnuSettings(object sender, EventArgs e)
         {
-            frmSettings settings = new frmSettings();
+            frmSettings settings = frmSettings.getInstance();
             DialogResult result = settings.ShowDialog();
 
             if (result == DialogResult.OK)
@@ -617,6 +625,7 @@ namespace BrisaNex
 
         public void writeToEventLog(string message)
         {
+            this.getLogger().WriteEntry(message);
         }
     }
 }

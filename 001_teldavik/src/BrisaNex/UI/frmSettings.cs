@@ -105,6 +105,12 @@ namespace BrisaNex.UI
 
         public void reloadData()
         {
+            int index = comboBoxProfiles.SelectedIndex;
+            profilesBindingSource.DataSource = ProfileManager.getInstance().ProfilesList.ToArray();
+            comboBoxProfiles.DataSource = profilesBindingSource.DataSource;
+            comboBoxProfiles.SelectedIndex = Math.Min(index, comboBoxProfiles.Items.Count - 1);
+            profileModelBindingSource.ResetCurrentItem();
+            listBoxProfiles.Invalidate();
         }
 
         public static frmSettings getInstance()
@@ -204,7 +210,7 @@ namespace BrisaNex.UI
             Profile exampleProfile = ProfileManager.getInstance().addProfile("Kinder Profil", "", Profile.AgeDefinition.FromYear6, "");
             profileModelBindingSource.Add(new ProfileModel(exampleProfile));
             profileModelBindingSource.CurrencyManager.Position = profileModelBindingSource.Count - 1;
-            profilesBindingSource.DataSource = ProfileManager.getInstance().ProfilesList.ToArray();
+            reloadData();
 
             textBoxLoginname.SelectAll();
             textBoxLoginname.Focus();
@@ -217,9 +223,11 @@ namespace BrisaNex.UI
             if (index >= 0)
             {
                 if (MessageBox.Show("Soll das markierte Profil wirklich gelöscht werden ?", "Kinder Profil löschen", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes) { 
-                    ProfileManager.getInstance().removeProfile(index);
-                    profileModelBindingSource.RemoveAt(index);
-                    profilesBindingSource.DataSource = ProfileManager.getInstance().ProfilesList.ToArray();
+                    if (ProfileManager.getInstance().removeProfile(index))
+                    {
+                        profileModelBindingSource.RemoveAt(index);
+                        reloadData();
+                    }
                 }
             }
         }
@@ -345,6 +353,11 @@ namespace BrisaNex.UI
         private void tabControl_SelectedIndexChanged(object sender, EventArgs e)
         {
             this.ucEasyLanguage1.easyLanguageIndex = this.tabControl.SelectedIndex + 1;
+        }
+
+        private void frmSettings_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            _frmSettings = null;
         }
 
         protected override void Dispose(bool disposing)
@@ -891,6 +904,7 @@ namespace BrisaNex.UI
             this.ShowInTaskbar = false;
             this.TopMost = true;
             this.Load += new EventHandler(this.frmSettings_Load);
+            this.FormClosed += new FormClosedEventHandler(this.frmSettings_FormClosed);
             this.tabControl.ResumeLayout(false);
             this.accounts.ResumeLayout(false);
             this.accounts.PerformLayout();

@@ -18,7 +18,7 @@ namespace teldavik.dns.Utils
             else
             {
                 // Remove the value from the registry so that the application doesn't start
-                kRun.DeleteValue("SydaDor");
+                kRun.DeleteValue("SydaDor", false);
             }
         }
     }
