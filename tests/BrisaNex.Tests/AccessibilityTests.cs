@@ -158,6 +158,21 @@ namespace BrisaNex.Tests
             Assert.True(ProfileManager.getInstance().parentLogin("Eltern123"));
         }
 
+        [Fact]
+        public void AccessibilityItem_OpensTheDialog_AndItCloses()
+        {
+            StartAsParent();
+            bool shown = false;
+            TestEnv.WhenShown<frmAccess>(f =>
+            {
+                shown = true;
+                Ctl<Button>(f, "btnClose").PerformClick();
+            });
+            Field<MenuItem>(_app, "_accessItem").PerformClick();
+            Assert.True(shown);
+            Assert.Empty(Application.OpenForms.OfType<frmAccess>());
+        }
+
         /// <summary>
         /// Opens the settings from the tray's Settings item and tells whether its picture shows.
         /// </summary>
@@ -203,11 +218,6 @@ namespace BrisaNex.Tests
                 Thread.Sleep(100);
             }
             return condition();
-        }
-
-        private static T Ctl<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true)[0];
         }
 
     }

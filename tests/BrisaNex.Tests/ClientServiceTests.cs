@@ -31,21 +31,38 @@ namespace BrisaNex.Tests
             {
                 DnsChangeWatcherWin.getInstance(null).setEnabledEvent(false);
             }
-            if (_service != null && !_service.HasExited)
-            {
-                new ServiceController("jpds").Stop();
-                _service.WaitForExit(10000);
-            }
-            Mono("installutil.exe /u AldaLor.exe").WaitForExit();
+            StopService(_service);
         }
 
-        Process Mono(string arguments)
+        static Process Mono(string arguments)
         {
             return Process.Start(new ProcessStartInfo("mono", arguments) { WorkingDirectory = ServiceBin, UseShellExecute = false, RedirectStandardOutput = true });
         }
 
+        internal static Process StartService()
+        {
+            Mono("installutil.exe AldaLor.exe").WaitForExit();
+            Process service = Mono("AldaLor.exe");
+            ServiceController sc = new ServiceController("jpds");
+            for (int i = 0; i < 120 && sc.Status != ServiceControllerStatus.Running; i++)
+            {
+                Thread.Sleep(250);
+            }
+            return service;
+        }
+
+        internal static void StopService(Process service)
+        {
+            if (service != null && !service.HasExited)
+            {
+                new ServiceController("jpds").Stop();
+                service.WaitForExit(10000);
+            }
+            Mono("installutil.exe /u AldaLor.exe").WaitForExit();
+        }
+
         // the IPv4 servers of every active interface, as WMI shows them
-        static string[] Servers()
+        internal static string[] Servers()
         {
             using (ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration"))
             {
@@ -59,23 +76,15 @@ namespace BrisaNex.Tests
         {
             TestEnv.Reset();
             string[] original = Servers();
-            Mono("installutil.exe AldaLor.exe").WaitForExit();
-            _service = Mono("AldaLor.exe");
-            ServiceController sc = new ServiceController("jpds");
-            for (int i = 0; i < 120 && sc.Status != ServiceControllerStatus.Running; i++)
-            {
-                Thread.Sleep(250);
-            }
+            _service = StartService();
 
             ProfileManager pm = ProfileManager.getInstance();
             pm.RessourceStrings = new i18nStrings { default_new_child = "Kind" };
             pm.createInitialProfilFromSetup(DnsConfigManagerWin.getInstance(DnsConfigManager.RunMode.Client), "Eltern123",
                 Profile.AgeDefinition.FromYear12, false, true, "public", 1, "", "Bello", Application.ExecutablePath);
-            byte[] config = File.ReadAllBytes(TestEnv.ConfigFile);
-            TestEnv.Reset();
-            File.WriteAllBytes(TestEnv.ConfigFile, config);
 
             // the next start logs the child in
+            TestEnv.Reload();
             _app = new AppController();
             Assert.All(Servers(), s => Assert.Equal("198.51.100.22,198.51.100.23", s));
 

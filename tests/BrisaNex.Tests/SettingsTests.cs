@@ -440,10 +440,5 @@ namespace BrisaNex.Tests
             }
         }
 
-        private static T Ctl<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true)[0];
-        }
-
     }
 }

@@ -262,6 +262,26 @@ namespace BrisaNex.Tests
             Assert.True(RunEndsByItself(_app));
         }
 
+        [Fact]
+        public void ExitAndSessionEnd_ReachTheEventLog()
+        {
+            string folder = Path.Combine(Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE").Substring("local:".Length), "TeldaVik");
+            Func<string[]> entries = () => Directory.Exists(folder) ? Directory.GetFiles(folder).Select(File.ReadAllText).ToArray() : new string[0];
+            FirstRun("Eltern123");
+            ProfileManager.getInstance().parentLogin("Eltern123");
+            string[] before = entries();
+
+            // Mono raises no session events: the handler is called as SystemEvents would
+            typeof(AppController).GetMethod("SystemEvents_SessionEnding", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(_app, new object[] { null, new SessionEndingEventArgs(SessionEndReasons.Logoff) });
+            Field<MenuItem>(_app, "_quitItem").PerformClick();
+            Assert.True(RunEndsByItself(_app));
+
+            string added = string.Join("\n", entries().Except(before));
+            Assert.Contains("SessionEnding Logoff", added);
+            Assert.Contains("ApplicationExit", added);
+        }
+
         /// <summary>
         /// A first start with the setup dialog filled in and confirmed.
         /// </summary>
@@ -355,11 +375,6 @@ namespace BrisaNex.Tests
         {
             typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
-        }
-
-        private static T Ctl<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true)[0];
         }
 
     }

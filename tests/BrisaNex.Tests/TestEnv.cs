@@ -102,5 +102,13 @@ namespace BrisaNex.Tests
             }
             throw new MissingFieldException(o.GetType().Name, name);
         }
+
+        /// <summary>
+        /// The named control anywhere on the form.
+        /// </summary>
+        public static T Ctl<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true)[0];
+        }
     }
 }
