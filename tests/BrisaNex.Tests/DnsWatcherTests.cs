@@ -34,6 +34,8 @@ namespace BrisaNex.Tests
             {
                 DnsChangeWatcherWin.getInstance(null).setEnabledEvent(false);
                 HideIcon();
+                // the watchers settle the last change before they wait again
+                Thread.Sleep(3000);
             }
         }
 
@@ -147,7 +149,7 @@ namespace BrisaNex.Tests
         /// <summary>
         /// Sets the first active interface's IPv4 servers from outside the client, with netsh.
         /// </summary>
-        private static void SetOutside(params string[] servers)
+        internal static void SetOutside(params string[] servers)
         {
             string description = (string)Interface()["Description"];
             string name = NetworkInterface.GetAllNetworkInterfaces().First(n => n.Description == description).Name;

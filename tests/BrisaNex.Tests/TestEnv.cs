@@ -23,6 +23,8 @@ namespace BrisaNex.Tests
         /// </summary>
         public static void Reset()
         {
+            // the watcher's thread outlives its singleton: it must not answer later tests' DNS changes
+            teldavik.dns.DnsWatcher.DnsChangeWatcherWin.getInstance(null).setEnabledEvent(false);
             foreach (Type t in typeof(teldavik.dns.Profile.ProfileManager).Assembly.GetTypes())
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
