@@ -84,7 +84,9 @@ namespace teldavik.dns
                 }
                 catch (Exception)
                 {
-                    // service unreachable or account refused: the next interval tries again
+                    // address service unreachable: the next interval tries again. The address is
+                    // remembered before the update, so a refused update is tried again only when the
+                    // address changes or at the next child login.
                 }
             }
         }

@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
 
 namespace teldavik.dns.Utils
 {
@@ -21,7 +23,8 @@ namespace teldavik.dns.Utils
 
     /// <summary>
     /// A system-wide low-level keyboard hook (WH_KEYBOARD_LL): installed when created, removed on
-    /// Dispose; every key-down and key-up anywhere raises KeyboardPressed.
+    /// Dispose; every key-down and key-up anywhere raises KeyboardPressed on the thread that
+    /// installed the hook, as Windows calls a low-level hook there.
     /// </summary>
     public class GlobalKeyboardHook : IDisposable
     {
@@ -64,9 +67,11 @@ namespace teldavik.dns.Utils
         private IntPtr _hookHandle;
         // kept in a field so the collector leaves the delegate alive while Windows calls it
         private HookProc _hookProc;
+        private SynchronizationContext _installingThread;
 
         public GlobalKeyboardHook()
         {
+            _installingThread = new WindowsFormsSynchronizationContext();
             _hookProc = LowLevelKeyboardProc;
             _hookHandle = SetWindowsHookEx(WH_KEYBOARD_LL, _hookProc, GetModuleHandle(null), 0);
         }
@@ -77,7 +82,9 @@ namespace teldavik.dns.Utils
             if (nCode >= 0)
             {
                 LowLevelKeyboardInputEvent data = (LowLevelKeyboardInputEvent)Marshal.PtrToStructure(lParam, typeof(LowLevelKeyboardInputEvent));
-                KeyboardPressed?.Invoke(this, new GlobalKeyboardHookEventArgs(data, (KeyboardState)wParam.ToInt32()));
+                GlobalKeyboardHookEventArgs args = new GlobalKeyboardHookEventArgs(data, (KeyboardState)wParam.ToInt32());
+                // posted, so that an exception of a handler stays on the installing thread
+                _installingThread.Post(state => KeyboardPressed?.Invoke(this, args), null);
             }
             return CallNextHookEx(_hookHandle, nCode, wParam, lParam);
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Windows.Forms;
 using teldavik.dns.Config;
 using teldavik.dns.DnsWatcher.win;
 using teldavik.dns.Profile;
@@ -34,6 +35,8 @@ namespace teldavik.dns.DnsWatcher
         private static DnsChangeWatcherWin s_dnsChangeWatcher;
         private DnsConfigManager _dnsConfigManager;
         private Thread _thread;
+        // the thread that started the watcher (the client's UI thread): its handlers work the tray icon
+        private SynchronizationContext _startingThread;
 
         private DnsChangeWatcherWin(DnsConfigManager dnsConfigManager)
         {
@@ -102,6 +105,7 @@ namespace teldavik.dns.DnsWatcher
 
         public override void start()
         {
+            _startingThread = new WindowsFormsSynchronizationContext();
             _thread = new Thread(watch);
             _thread.IsBackground = true;
             _thread.Start();
@@ -122,7 +126,7 @@ namespace teldavik.dns.DnsWatcher
                 Dictionary<string, DnsConfigRow> after = settledServers();
                 if (enabled && _watcher_enabled && hasChanged(before, after))
                 {
-                    RaiseDnsChangedEvent(new DnsChangedEventArgs());
+                    _startingThread.Send(state => RaiseDnsChangedEvent(new DnsChangedEventArgs()), null);
                     // the servers the handler has set are the ones to compare with next
                     after = _dnsConfigManager.listAllInterfaces(true);
                 }
