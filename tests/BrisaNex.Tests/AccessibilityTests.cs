@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using BrisaNex.UI;
+using HarmonyLib;
 using Microsoft.Win32;
 using teldavik.dns.Profile;
 using teldavik.dns.UI;
@@ -47,11 +49,7 @@ namespace BrisaNex.Tests
 
         public void Dispose()
         {
-            NotifyIcon icon = _app == null ? null : Field<NotifyIcon>(_app, "_trayIcon");
-            if (icon != null)
-            {
-                icon.Visible = false;
-            }
+            Stop(_app);
             StopScreenReader();
             Environment.SetEnvironmentVariable("PATH", _path);
             Environment.SetEnvironmentVariable("MESSAGE_DURATION", null);
@@ -122,17 +120,46 @@ namespace BrisaNex.Tests
             Assert.False(PictureShownInSettings());
         }
 
-        [Fact]
-        public void KeyboardHook_InstalledAtStart_SeesTheControlKeyAnywhere()
+        private static readonly List<Tuple<Thread, int, Exception>> s_keyCalls = new List<Tuple<Thread, int, Exception>>();
+        // the clients of earlier tests keep their hooks
+        private static AppController s_keyClient;
+
+        /// <summary>
+        /// Harmony finalizer of AppController.GlobalKeyboardHook_KeyboardPressed: notes on which thread the
+        /// handler of the test's client ran, for which key and how it ended; the exception, if any, goes on.
+        /// </summary>
+        private static void RecordKey(AppController __instance, GlobalKeyboardHookEventArgs e, Exception __exception)
         {
+            if (__instance == s_keyClient)
+            {
+                s_keyCalls.Add(Tuple.Create(Thread.CurrentThread, e.KeyboardData.VirtualCode, __exception));
+            }
+        }
+
+        /// <summary>
+        /// Issue 11, job 3. Mono's NotifyIcon has no ShowContextMenu, so Ctrl+J ends at the reflection call
+        /// with a NullReferenceException, which must stay on the UI thread and leave the client running.
+        /// </summary>
+        [Fact]
+        public void CtrlJ_ReachesTheHandlerOnTheUiThread_JOrControlAloneDoNothing()
+        {
+            new Harmony("BrisaNex.Tests.keys").Patch(typeof(AppController).GetMethod("GlobalKeyboardHook_KeyboardPressed", BindingFlags.Instance | BindingFlags.NonPublic),
+                finalizer: new HarmonyMethod(typeof(AccessibilityTests), nameof(RecordKey)));
             StartAsParent();
-            FieldInfo ctrlDown = typeof(AppController).GetField("ctrlDown", BindingFlags.Instance | BindingFlags.NonPublic);
+            s_keyClient = _app;
 
             // pressed with the X test extension, as a keyboard would: no window of the client has the focus
-            Process.Start("xdotool", "keydown Control_L").WaitForExit();
-            Assert.True(WaitFor(() => (bool)ctrlDown.GetValue(_app)));
-            Process.Start("xdotool", "keyup Control_L").WaitForExit();
-            Assert.True(WaitFor(() => !(bool)ctrlDown.GetValue(_app)));
+            foreach (string keys in new[] { "key j", "keydown Control_L", "key j", "keyup Control_L", "key Control_L" })
+            {
+                Process.Start("xdotool", keys).WaitForExit();
+            }
+            Assert.True(WaitFor(() => s_keyCalls.Count == 8, 10));
+            Assert.All(s_keyCalls, c => Assert.Same(Thread.CurrentThread, c.Item1));
+            Assert.Equal(new[] { 'J', 'J', 0xA2, 'J', 'J', 0xA2, 0xA2, 0xA2 }, s_keyCalls.Select(c => c.Item2));
+            // J while Control is held, on its way down and up
+            Assert.Equal(new[] { 3, 4 }, Enumerable.Range(0, 8).Where(i => s_keyCalls[i].Item3 != null));
+            Assert.IsType<NullReferenceException>(s_keyCalls[3].Item3);
+            Assert.False((bool)typeof(AppController).GetField("ctrlDown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_app));
         }
 
         /// <summary>
@@ -140,10 +167,7 @@ namespace BrisaNex.Tests
         /// </summary>
         private void StartAsParent()
         {
-            if (_app != null)
-            {
-                Field<NotifyIcon>(_app, "_trayIcon").Visible = false;
-            }
+            Stop(_app);
             TestEnv.Reset();
             Registry.CurrentUser.CreateSubKey(RunKey).Dispose();
             TestEnv.WhenShown<frmSetup>(f =>
@@ -192,7 +216,7 @@ namespace BrisaNex.Tests
         {
             _orca = Process.Start(Path.Combine(_dir, "orca"), "600");
             // running as orca once the program is loaded
-            WaitFor(() => File.ReadAllText("/proc/" + _orca.Id + "/comm") == "orca\n");
+            WaitFor(() => File.ReadAllText("/proc/" + _orca.Id + "/comm") == "orca\n", 10);
         }
 
         private void StopScreenReader()
@@ -207,18 +231,8 @@ namespace BrisaNex.Tests
 
         private string WaitForSpoken(string text)
         {
-            WaitFor(() => File.Exists(_spoken) && File.ReadAllText(_spoken).Contains(text));
+            WaitFor(() => File.Exists(_spoken) && File.ReadAllText(_spoken).Contains(text), 10);
             return File.Exists(_spoken) ? File.ReadAllText(_spoken) : "";
         }
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(100);
-            }
-            return condition();
-        }
-
     }
 }

@@ -27,10 +27,7 @@ namespace BrisaNex.Tests
 
         public void Dispose()
         {
-            if (_app != null)
-            {
-                DnsChangeWatcherWin.getInstance(null).setEnabledEvent(false);
-            }
+            TestEnv.Stop(_app);
             StopService(_service);
         }
 

@@ -11,13 +11,15 @@ using teldavik.dns.DnsWatcher;
 using teldavik.dns.Profile;
 using Microsoft.Win32;
 using Xunit;
+using static BrisaNex.Tests.TestEnv;
 using Resources = teldavik.dns.Properties.Resources;
 
 namespace BrisaNex.Tests
 {
     /// <summary>
     /// Issue 5, jobs 2 and 3: the DNS watcher undoes outside changes while a child is logged in, and the
-    /// start-up check. The DNS changes the client asks the service for are made in the client's process:
+    /// start-up check; issue 11: a trusted network pauses filtering. The watcher raises its event on the
+    /// client's UI thread, this test's, whose message loop TestEnv.WaitFor runs. The DNS changes the client asks the service for are made in the client's process:
     /// the DnsConfigManager is created in the service's run mode before the client starts, so it sets
     /// the servers itself (WMI and netsh stand-ins) with the code the service runs.
     /// </summary>
@@ -25,18 +27,15 @@ namespace BrisaNex.Tests
     {
         private const string OwnServer = "203.0.113.53";
         private const string OutsideServer = "203.0.113.99";
+        private const string SecondOutsideServer = "203.0.113.98";
+        // a network none of the machines here is in
+        private const string OtherNetwork = "198.51.100.0/24";
         private static readonly string[] ChildServers = { "198.51.100.16", "198.51.100.17" };
         private AppController _app;
 
         public void Dispose()
         {
-            if (_app != null)
-            {
-                DnsChangeWatcherWin.getInstance(null).setEnabledEvent(false);
-                HideIcon();
-                // the watchers settle the last change before they wait again
-                Thread.Sleep(3000);
-            }
+            TestEnv.Stop(_app);
         }
 
         [Fact]
@@ -45,7 +44,7 @@ namespace BrisaNex.Tests
             Start(asChild: true);
             Assert.Equal(ChildServers, Servers());
             // the watcher first lets the login's own change settle (a second without writes)
-            Thread.Sleep(3000);
+            WaitFor(() => false, 3);
 
             SetOutside(OutsideServer);
             Assert.Equal(new[] { OutsideServer }, Servers());
@@ -60,8 +59,46 @@ namespace BrisaNex.Tests
             Assert.Equal(new[] { OwnServer }, Servers());
 
             SetOutside(OutsideServer);
-            Thread.Sleep(5000);
+            WaitFor(() => false, 5);
             Assert.Equal(new[] { OutsideServer }, Servers());
+        }
+
+        [Fact]
+        public void TrustedNetwork_WhileChildLoggedIn_PausesFilteringUntilTheNetworkNoLongerMatches()
+        {
+            // FromYear99 leaves the interfaces to DHCP: the machine's own servers
+            SetOutside();
+            string[] machineOwn = Servers();
+            Start(asChild: true);
+            ProfileManager pm = ProfileManager.getInstance();
+            NotifyIcon icon = TestEnv.Field<NotifyIcon>(_app, "_trayIcon");
+            pm.hasDomainDeactivationFeature = true;
+            pm.ipNetworkToDeactivate = OtherNetwork;
+            WaitFor(() => false, 3);
+            SetOutside(OutsideServer);
+            Assert.True(WaitFor(() => Servers().SequenceEqual(ChildServers), 30));
+            Assert.True(icon.Visible);
+
+            // the parent sets this machine's network as trusted, then the child logs in again
+            Assert.True(pm.parentLogin("Eltern123"));
+            string address = ((string[])Interface()["IPAddress"]).First(a => !a.Contains(":"));
+            pm.ipNetworkToDeactivate = System.Net.IPNetwork.Parse(address).ToString();
+            Assert.True(pm.login("Kind", ""));
+            Assert.Equal(ChildServers, Servers());
+            WaitFor(() => false, 3);
+            SetOutside(OutsideServer);
+            Assert.True(WaitFor(() => !icon.Visible && Servers().SequenceEqual(machineOwn), 30));
+            Assert.True(pm.silentMode);
+
+            SetOutside(SecondOutsideServer);
+            WaitFor(() => false, 5);
+            Assert.Equal(new[] { SecondOutsideServer }, Servers());
+            Assert.False(icon.Visible);
+
+            // leaving the trusted network: the next change brings the child's servers and the icon back
+            pm.ipNetworkToDeactivate = OtherNetwork;
+            SetOutside(OutsideServer);
+            Assert.True(WaitFor(() => icon.Visible && Servers().SequenceEqual(ChildServers), 30));
         }
 
         [Fact]
@@ -105,11 +142,7 @@ namespace BrisaNex.Tests
             string stateFile = Path.Combine(Environment.GetEnvironmentVariable("STUBS_STATE_DIR") ?? "/tmp/teldavik-stubs", "dns");
             byte[] config = File.ReadAllBytes(TestEnv.ConfigFile);
             byte[] state = File.ReadAllBytes(stateFile);
-            if (_app != null)
-            {
-                DnsChangeWatcherWin.getInstance(null).setEnabledEvent(false);
-                HideIcon();
-            }
+            TestEnv.Stop(_app);
             TestEnv.Reset();
             File.WriteAllBytes(TestEnv.ConfigFile, config);
             File.WriteAllBytes(stateFile, state);
@@ -168,28 +201,6 @@ namespace BrisaNex.Tests
                 p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 Assert.Equal(0, p.ExitCode);
-            }
-        }
-
-        private static bool WaitFor(Func<bool> condition, int seconds)
-        {
-            for (int i = 0; i < seconds * 5; i++)
-            {
-                if (condition())
-                {
-                    return true;
-                }
-                Thread.Sleep(200);
-            }
-            return false;
-        }
-
-        private void HideIcon()
-        {
-            NotifyIcon icon = (NotifyIcon)typeof(AppController).GetField("_trayIcon", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(_app);
-            if (icon != null)
-            {
-                icon.Visible = false;
             }
         }
 

@@ -31,9 +31,7 @@ namespace BrisaNex.Tests
             if (_app != null)
             {
                 Timer()?.Stop();
-                DnsChangeWatcherWin.getInstance(null).setEnabledEvent(false);
-                NotifyIcon icon = (NotifyIcon)typeof(AppController).GetField("_trayIcon", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_app);
-                icon.Visible = false;
+                TestEnv.Stop(_app);
             }
             StopService();
             File.Delete(_log);

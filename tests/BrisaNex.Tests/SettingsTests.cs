@@ -32,7 +32,7 @@ namespace BrisaNex.Tests
 
         public void Dispose()
         {
-            Stop();
+            Stop(_app);
         }
 
         [Fact]
@@ -320,18 +320,9 @@ namespace BrisaNex.Tests
 
         private void Restart()
         {
-            Stop();
+            Stop(_app);
             Reload();
             _app = new AppController();
-        }
-
-        private void Stop()
-        {
-            NotifyIcon icon = _app == null ? null : Field<NotifyIcon>(_app, "_trayIcon");
-            if (icon != null)
-            {
-                icon.Visible = false;
-            }
         }
 
         private static object RunValue()

@@ -25,7 +25,7 @@ namespace BrisaNex.Tests
 
         public void Dispose()
         {
-            Stop();
+            Stop(_app);
         }
 
         [Fact]
@@ -307,27 +307,9 @@ namespace BrisaNex.Tests
         /// </summary>
         private void Restart()
         {
-            Stop();
+            Stop(_app);
             Reload();
             _app = new AppController();
-        }
-
-        /// <summary>
-        /// Hides the icon and mutes the DNS watcher of the client a test started, so that it does
-        /// not answer later tests' DNS changes.
-        /// </summary>
-        private void Stop()
-        {
-            if (_app == null)
-            {
-                return;
-            }
-            NotifyIcon icon = Field<NotifyIcon>(_app, "_trayIcon");
-            if (icon != null)
-            {
-                icon.Visible = false;
-            }
-            Field<teldavik.dns.DnsWatcher.DnsChangeWatcherWin>(_app, "_dnsChangeWatcher").setEnabledEvent(false);
         }
 
         /// <summary>

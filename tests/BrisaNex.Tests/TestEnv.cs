@@ -90,6 +90,40 @@ namespace BrisaNex.Tests
         }
 
         /// <summary>
+        /// Runs the UI thread's message loop, as Application.Run does in the program, until the condition
+        /// holds or the seconds are over; the client's watcher and keyboard hook deliver their events there.
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition, int seconds)
+        {
+            for (int i = 0; i < seconds * 10 && !condition(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+
+        /// <summary>
+        /// Ends what a client a test started leaves behind: mutes its DNS watcher, lets an event it has
+        /// already raised run, and hides its icon (with a balloon, which Mono would otherwise close from the
+        /// icon's finalizer once the display is gone).
+        /// </summary>
+        internal static void Stop(AppController app)
+        {
+            if (app == null)
+            {
+                return;
+            }
+            Field<teldavik.dns.DnsWatcher.DnsChangeWatcherWin>(app, "_dnsChangeWatcher").setEnabledEvent(false);
+            WaitFor(() => false, 1);
+            NotifyIcon icon = Field<NotifyIcon>(app, "_trayIcon");
+            if (icon != null)
+            {
+                icon.Visible = false;
+            }
+        }
+
+        /// <summary>
         /// A field of the object or of a base class, public or not.
         /// </summary>
         public static T Field<T>(object o, string name)
