@@ -7,7 +7,6 @@ using System.ServiceProcess;
 using System.Threading;
 using System.Windows.Forms;
 using teldavik.dns.Config;
-using teldavik.dns.DnsWatcher;
 using teldavik.dns.Profile;
 using Xunit;
 

@@ -19,9 +19,10 @@ namespace BrisaNex.Tests
     /// <summary>
     /// Issue 5, jobs 2 and 3: the DNS watcher undoes outside changes while a child is logged in, and the
     /// start-up check; issue 11: a trusted network pauses filtering. The watcher raises its event on the
-    /// client's UI thread, this test's, whose message loop TestEnv.WaitFor runs. The DNS changes the client asks the service for are made in the client's process:
-    /// the DnsConfigManager is created in the service's run mode before the client starts, so it sets
-    /// the servers itself (WMI and netsh stand-ins) with the code the service runs.
+    /// client's UI thread, this test's, whose message loop TestEnv.WaitFor runs. The DNS changes the
+    /// client asks the service for are made in the client's process: the DnsConfigManager is created in
+    /// the service's run mode before the client starts, so it sets the servers itself (WMI and netsh
+    /// stand-ins) with the code the service runs.
     /// </summary>
     public class DnsWatcherTests : IDisposable
     {
@@ -71,7 +72,7 @@ namespace BrisaNex.Tests
             string[] machineOwn = Servers();
             Start(asChild: true);
             ProfileManager pm = ProfileManager.getInstance();
-            NotifyIcon icon = TestEnv.Field<NotifyIcon>(_app, "_trayIcon");
+            NotifyIcon icon = Field<NotifyIcon>(_app, "_trayIcon");
             pm.hasDomainDeactivationFeature = true;
             pm.ipNetworkToDeactivate = OtherNetwork;
             WaitFor(() => false, 3);
@@ -182,7 +183,7 @@ namespace BrisaNex.Tests
         /// <summary>
         /// Sets the first active interface's IPv4 servers from outside the client, with netsh.
         /// </summary>
-        internal static void SetOutside(params string[] servers)
+        private static void SetOutside(params string[] servers)
         {
             string description = (string)Interface()["Description"];
             string name = NetworkInterface.GetAllNetworkInterfaces().First(n => n.Description == description).Name;

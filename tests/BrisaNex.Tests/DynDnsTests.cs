@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using teldavik.dns;
 using teldavik.dns.Config;
-using teldavik.dns.DnsWatcher;
 using teldavik.dns.Profile;
 using Microsoft.Win32;
 using Xunit;
@@ -154,15 +153,7 @@ namespace BrisaNex.Tests
 
         private bool WaitForLog(int lines)
         {
-            for (int i = 0; i < 100; i++)
-            {
-                if (File.ReadAllLines(_log).Length >= lines)
-                {
-                    return true;
-                }
-                Thread.Sleep(100);
-            }
-            return false;
+            return TestEnv.WaitFor(() => File.ReadAllLines(_log).Length >= lines, 10);
         }
     }
 }
