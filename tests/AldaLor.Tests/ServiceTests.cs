@@ -7,6 +7,8 @@ using System.Management;
 using System.ServiceProcess;
 using System.Threading;
 using Microsoft.Win32;
+using teldavik.dns.Config;
+using teldavik.dns.Profile;
 using Xunit;
 
 namespace AldaLor.Tests
@@ -139,6 +141,39 @@ namespace AldaLor.Tests
 
             Send(255, 129, 137, 254);
             Assert.Equal(original, ActiveDns());
+        }
+
+        [Fact]
+        public void A_failed_change_leaves_the_next_one_free()
+        {
+            DnsConfigManager dns = DnsConfigManagerWin.getInstance(DnsConfigManager.RunMode.Service);
+            string name = ActiveDns().Keys.First();
+            Assert.Throws<NullReferenceException>(() => dns.setDnsByNamedInterface(name, new string[] { null }));
+
+            Thread other = new Thread(() => dns.setDnsByNamedInterface(name, new[] { "198.51.100.77" })) { IsBackground = true };
+            other.Start();
+            Assert.True(other.Join(10000));
+            Assert.Equal("198.51.100.77", ActiveDns()[name]);
+        }
+
+        [Fact]
+        public void The_premium_set_falls_back_to_the_public_servers_of_an_age_without_its_own()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "{\"data\":[{\"age\":\"6\",\"dns\":{\"pri4\":\"198.51.100.16\",\"sec4\":\"198.51.100.17\",\"pri6\":\"2001:db8::16\",\"sec6\":\"2001:db8::17\"}},"
+                + "{\"age\":\"12\",\"dns\":{\"pri4\":\"198.51.100.22\",\"sec4\":\"198.51.100.23\",\"pri6\":\"2001:db8::22\",\"sec6\":\"2001:db8::23\"},"
+                + "\"prem\":{\"pri4\":\"203.0.113.22\",\"sec4\":\"203.0.113.23\",\"pri6\":\"2001:db8:1::22\",\"sec6\":\"2001:db8:1::23\"}}]}");
+            SydaDorConfiguration cfg = SydaDorConfiguration.getInstance("AldaLor", "public");
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\TeldaVik\SydaDor"))
+            {
+                k.SetValue("dnsset", "premium");
+                cfg.loadFromFile(file);
+                k.SetValue("dnsset", "public");
+            }
+            Assert.Equal("198.51.100.16", cfg.getDnsNameservers(Profile.AgeDefinition.FromYear6)[0]);
+            Assert.Equal("203.0.113.22", cfg.getDnsNameservers(Profile.AgeDefinition.FromYear12)[0]);
+            cfg.loadFromFile();
+            File.Delete(file);
         }
 
         [Fact]

@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
+using System.Xml.Linq;
 using teldavik.dns.Profile;
 using Xunit;
 
@@ -104,6 +106,29 @@ namespace BrisaNex.Tests
             Assert.False(pm.UseDynDns);
             Assert.False(pm.hasDomainDeactivationFeature);
             Assert.False(Directory.Exists(MachineKey));
+        }
+
+        [Fact]
+        public void Without_pins_the_setup_is_saved_and_the_registry_value_is_no_admin_password()
+        {
+            ProfileManager pm = Install("[profile]\nage=6\n");
+
+            Assert.False(pm.FirstRun);
+            Assert.Equal(Profile.AgeDefinition.FromYear6, pm.ProfilesList[0].age);
+            string uninstallHash = XDocument.Load(Path.Combine(UserKey, "teldavik/sydador/values.xml")).Root.Elements("value")
+                .Single(v => (string)v.Attribute("name") == "UninstallHash").Value;
+            Assert.False(pm.parentLogin(uninstallHash));
+        }
+
+        [Fact]
+        public void Without_an_ini_file_the_deinstall_set_stays_default()
+        {
+            TestEnv.Reset();
+            ProfileManager pm = ProfileManager.getInstance();
+            pm.setupAdminInstall(null, "", "1", "");
+
+            Assert.True(pm.isAdminInstall);
+            Assert.Equal("default", pm.DeinstallOverrule);
         }
     }
 }

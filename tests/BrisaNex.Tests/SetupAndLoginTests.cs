@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using teldavik.dns.Profile;
 using teldavik.dns.UI;
+using teldavik.dns.Utils;
 using Xunit;
 using static BrisaNex.Tests.TestEnv;
 using Resources = teldavik.dns.Properties.Resources;
@@ -71,6 +73,37 @@ namespace BrisaNex.Tests
             Assert.Equal("Hamburg", pm.answer);
             Assert.True(pm.parentLogin("Eltern123"));
             Assert.NotEmpty(pm.BackupConfiguration.config);
+        }
+
+        [Fact]
+        public void ConfigFile_KeepsMultibyteNames_TakesNothingFromATamperedFile_ReportsAFailedSave()
+        {
+            FirstRun("Eltern123");
+            // 3300 bytes of three-byte characters: the reader's 1024-byte blocks end inside some of them
+            string name = new string('€', 1100);
+            ProfileManager.getInstance().addProfile(name, "", Profile.AgeDefinition.FromYear6);
+            ProfileManager.getInstance().save_serialized();
+            Assert.Contains(name, Reload().ProfilesSelectList);
+
+            // an interface added to the DNS backup after the digest was computed
+            string text;
+            using (FileStream fs = File.OpenRead(ConfigFile))
+            {
+                text = new StreamReader(Crypto.getStreamReader(fs).BaseStream, Encoding.UTF8).ReadToEnd();
+            }
+            int rows = text.IndexOf('[', text.IndexOf("\"dnsconfig\"")) + 1;
+            text = text.Insert(rows, "{\"short\": \"added\", \"name\": \"added\", \"servers\": [\"198.51.100.66\"]}, ");
+            using (FileStream fs = File.Create(ConfigFile))
+            {
+                BinaryWriter writer = Crypto.getStreamWriter(fs);
+                writer.Write(Encoding.UTF8.GetBytes(text));
+                writer.Close();
+            }
+            ProfileManager pm = Reload();
+            Assert.Empty(pm.ProfilesList);
+            Assert.DoesNotContain("added", pm.BackupConfiguration.config.Keys);
+
+            Assert.ThrowsAny<IOException>(() => pm.save_serialized(Path.Combine(ConfigFile + ".missing", "config.dat")));
         }
 
         [Fact]

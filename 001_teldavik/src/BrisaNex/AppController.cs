@@ -549,14 +549,15 @@ namespace BrisaNex
                     frmSetup f = new frmSetup(this._dnsConfigManager);
                     // Abort ends the program. The tray icon is hidden only if it already exists,
                     // which on the constructor's pass it does not, since setupTrayIcon comes
-                    // later.
+                    // later. Program starts the message loop only after this constructor, so the
+                    // loop's end is posted to it.
                     if (DialogResult.Abort == f.ShowDialog())
                     {
                         if (_trayIcon != null)
                         {
                             _trayIcon.Visible = false;
                         }
-                        Application.Exit();
+                        _msgPump.BeginInvoke(new Action(this.ExitThread));
                         return;
                     }
                 }

@@ -212,20 +212,21 @@ namespace teldavik.dns.Config
                 // client
                 try
                 {
-                    System.ServiceProcess.ServiceController sc;
-                    sc = new System.ServiceProcess.ServiceController("jpds");
-                    sc.ExecuteCommand((int) teldavik.dns.Service.JpDnsService.Commands.BECLIENT);
-                    sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.DISABLEMONITORING);
-                    if (deInstallProcedure)
+                    using (System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController("jpds"))
                     {
-                        sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.OVERRULEDNS);
+                        sc.ExecuteCommand((int) teldavik.dns.Service.JpDnsService.Commands.BECLIENT);
+                        sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.DISABLEMONITORING);
+                        if (deInstallProcedure)
+                        {
+                            sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.OVERRULEDNS);
+                        }
+                        else
+                        {
+                            sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.RESTOREDNS);
+                        }
+                        sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.BESERVICE);
+                        sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
                     }
-                    else
-                    {
-                        sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.RESTOREDNS);
-                    }
-                    sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.BESERVICE);
-                    sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
                 }
                 catch (Exception et)
                 {
@@ -245,27 +246,28 @@ namespace teldavik.dns.Config
                 // client 
                 try
                 {
-                    System.ServiceProcess.ServiceController sc;
-                    sc = new System.ServiceProcess.ServiceController("jpds");
-                    sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.BECLIENT);
-                    sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.DISABLEMONITORING);
-                    switch (age)
+                    using (System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController("jpds"))
                     {
-                        case Profile.Profile.AgeDefinition.FromYear0:
-                            sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.SETDNS0);
-                            break;
-                        case Profile.Profile.AgeDefinition.FromYear6:
-                            sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.SETDNS6);
-                            break;
-                        case Profile.Profile.AgeDefinition.FromYear12:
-                            sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.SETDNS12);
-                            break;
-                        case Profile.Profile.AgeDefinition.FromYear16:
-                            sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.SETDNS16);
-                            break;
+                        sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.BECLIENT);
+                        sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.DISABLEMONITORING);
+                        switch (age)
+                        {
+                            case Profile.Profile.AgeDefinition.FromYear0:
+                                sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.SETDNS0);
+                                break;
+                            case Profile.Profile.AgeDefinition.FromYear6:
+                                sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.SETDNS6);
+                                break;
+                            case Profile.Profile.AgeDefinition.FromYear12:
+                                sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.SETDNS12);
+                                break;
+                            case Profile.Profile.AgeDefinition.FromYear16:
+                                sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.SETDNS16);
+                                break;
+                        }
+                        sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.BESERVICE);
+                        sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
                     }
-                    sc.ExecuteCommand((int)teldavik.dns.Service.JpDnsService.Commands.BESERVICE);
-                    sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
                 }
                 catch (Exception et)
                 {
@@ -332,95 +334,103 @@ namespace teldavik.dns.Config
         private string runProcess(string cmd, string[] args, bool runElevated = true)
         {
             string arguments = string.Join(" ", args);
-            var process = new System.Diagnostics.Process();
-            if (runElevated)
+            using (var process = new System.Diagnostics.Process())
             {
-                process.StartInfo.Verb = "runas"; // elevated
+                if (runElevated)
+                {
+                    process.StartInfo.Verb = "runas"; // elevated
+                }
+                process.StartInfo.FileName = cmd;
+                process.StartInfo.Arguments = arguments;
+                if (!runElevated)
+                {
+                    process.StartInfo.UseShellExecute = false;
+                    process.StartInfo.RedirectStandardError = true;
+                    process.StartInfo.RedirectStandardOutput = true;
+                }
+                process.StartInfo.CreateNoWindow = true;
+                process.Start();
+                StringBuilder sb = new StringBuilder();
+                if (!runElevated)
+                {
+                    sb.AppendLine(process.StandardOutput.ReadToEnd());
+                }
+                process.WaitForExit();
+                return sb.ToString();
             }
-            process.StartInfo.FileName = cmd;
-            process.StartInfo.Arguments = arguments;
-            if (!runElevated)
-            {
-                process.StartInfo.UseShellExecute = false;
-                process.StartInfo.RedirectStandardError = true;
-                process.StartInfo.RedirectStandardOutput = true;
-            }
-            process.StartInfo.CreateNoWindow = true;
-            process.Start();
-            StringBuilder sb = new StringBuilder();
-            if (!runElevated)
-            {
-                sb.AppendLine(process.StandardOutput.ReadToEnd());
-            }
-            process.WaitForExit();
-            return sb.ToString();
         }
 
         protected internal override void setDnsByNamedInterface(string ifname, string[] ns_servers, int age = -1)
         {
             _changeMutex.WaitOne();
-            List<string> ipv4 = new List<string>();
-            List<string> ipv6 = new List<string>();
-            foreach (string server in ns_servers)
+            try
             {
-                if (server.Contains(":"))
+                List<string> ipv4 = new List<string>();
+                List<string> ipv6 = new List<string>();
+                foreach (string server in ns_servers)
                 {
-                    ipv6.Add(server);
-                }
-                else
-                {
-                    ipv4.Add(server);
-                }
-            }
-            using (
-                       ManagementClass MC =
-                           new ManagementClass("Win32_NetworkAdapterConfiguration")
-                   )
-            {
-                using (
-                    ManagementObjectCollection MOC = MC.GetInstances()
-                    )
-                {
-                    foreach (ManagementObject MO in MOC)
+                    if (server.Contains(":"))
                     {
-                        // we are only looking at active interfaces
-                        string sIpEnabled = MO["IPEnabled"].ToString().ToLower();
-                        bool ipIsEnabled = false;
-                        bool.TryParse(sIpEnabled, out ipIsEnabled);
-                        if (ipIsEnabled)
+                        ipv6.Add(server);
+                    }
+                    else
+                    {
+                        ipv4.Add(server);
+                    }
+                }
+                using (
+                           ManagementClass MC =
+                               new ManagementClass("Win32_NetworkAdapterConfiguration")
+                       )
+                {
+                    using (
+                        ManagementObjectCollection MOC = MC.GetInstances()
+                        )
+                    {
+                        foreach (ManagementObject MO in MOC)
                         {
-                            // looking for named name adapter only
-                            try
+                            // we are only looking at active interfaces
+                            string sIpEnabled = MO["IPEnabled"].ToString().ToLower();
+                            bool ipIsEnabled = false;
+                            bool.TryParse(sIpEnabled, out ipIsEnabled);
+                            if (ipIsEnabled)
                             {
-                                string n = MO["Description"].ToString();
-                                if (MO["Description"].ToString().Equals(ifname))
+                                // looking for named name adapter only
+                                try
                                 {
-                                    // found it
-                                    ManagementBaseObject newDns = MO.GetMethodParameters("SetDNSServerSearchOrder");
-                                    if (ipv4.Count > 0)
+                                    string n = MO["Description"].ToString();
+                                    if (MO["Description"].ToString().Equals(ifname))
                                     {
-                                        newDns["DNSServerSearchOrder"] = ipv4.ToArray();
+                                        // found it
+                                        ManagementBaseObject newDns = MO.GetMethodParameters("SetDNSServerSearchOrder");
+                                        if (ipv4.Count > 0)
+                                        {
+                                            newDns["DNSServerSearchOrder"] = ipv4.ToArray();
+                                        }
+                                        else
+                                        {
+                                            // MS documentation told us to inject
+                                            // null, but in fact they have to do it
+                                            // their self, before we got a warning
+                                            newDns["DNSServerSearchOrder"] = null;
+                                        }
+                                        MO.InvokeMethod("SetDNSServerSearchOrder", newDns, null);
+                                        setDnsNetsh(ifname, ipv4.ToArray(), false);
+                                        setDnsNetsh(ifname, ipv6.ToArray(), true);
                                     }
-                                    else
-                                    {
-                                        // MS documentation told us to inject
-                                        // null, but in fact they have to do it
-                                        // their self, before we got a warning
-                                        newDns["DNSServerSearchOrder"] = null;
-                                    }
-                                    MO.InvokeMethod("SetDNSServerSearchOrder", newDns, null);
-                                    setDnsNetsh(ifname, ipv4.ToArray(), false);
-                                    setDnsNetsh(ifname, ipv6.ToArray(), true);
                                 }
-                            }
-                            catch (Exception innerEx)
-                            {
+                                catch (Exception innerEx)
+                                {
+                                }
                             }
                         }
                     }
                 }
             }
-            _changeMutex.ReleaseMutex();
+            finally
+            {
+                _changeMutex.ReleaseMutex();
+            }
         }
 
     }

@@ -183,7 +183,7 @@ namespace teldavik.dns.Config
             foreach (JsonObject row in (JsonArray)jsonObj["data"])
             {
                 string ageDef = (string)row["age"];
-                JsonObject servers = (JsonObject)row[arrayName];
+                JsonObject servers = row.ContainsKey(arrayName) ? (JsonObject)row[arrayName] : null;
                 if (servers == null)
                 {
                     servers = (JsonObject)row["dns"];

@@ -11,8 +11,10 @@ namespace teldavik.dns.Config
             url = "http://localhost/teldavik-dns/dnsconfig.current.json";
             string file = "/tmp/dnsconfig.1.json";
 
-            System.Net.WebClient client = new System.Net.WebClient();
-            client.DownloadFile(url, file);
+            using (System.Net.WebClient client = new System.Net.WebClient())
+            {
+                client.DownloadFile(url, file);
+            }
 
             var jsonObj = (System.Json.JsonObject)System.Json.JsonValue.Parse(System.IO.File.ReadAllText(file));
             return false;

@@ -63,6 +63,7 @@ namespace teldavik.dns.Profile
             _silentMode = false;
             _isAdminInstall = false;
             _uninstallPin = "";
+            _deinstallSet = "default";
             _domainToDeactivate = "";
             _ipNetworkToDeactivate = "";
             _hasDomainDeactivationFeature = false;
@@ -347,13 +348,15 @@ namespace teldavik.dns.Profile
                 using (FileStream fs = File.OpenRead(filename))
                 {
                     byte[] b = new byte[1024];
-                    UTF8Encoding temp = new UTF8Encoding(true);
+                    Decoder temp = new UTF8Encoding(true).GetDecoder();
+                    // one more for a character begun at the end of the block before
+                    char[] chars = new char[b.Length + 1];
 
                     BinaryReader fss = teldavik.dns.Utils.Crypto.getStreamReader(fs);
                     int c = 0;
                     while ((c = fss.Read(b, 0, b.Length)) > 0)
                     {
-                        sb.Append(temp.GetString(b, 0, c));
+                        sb.Append(chars, 0, temp.GetChars(b, 0, c, chars, 0));
                     }
                     fss.Close();
                     fs.Close();
@@ -387,8 +390,6 @@ namespace teldavik.dns.Profile
                     }
                     JsonArray objProfiles = (JsonArray)objDataRoot["profiles"];
 
-                    _dnsConfiguration.loadFromJson(objDataRoot);
-
                     var version = obj["version"].ToString();
 
                     string savedDigest = obj["digest"].ToString().Trim(new char[1] { '\"' });
@@ -398,6 +399,7 @@ namespace teldavik.dns.Profile
                     {
                         return false;
                     }
+                    _dnsConfiguration.loadFromJson(objDataRoot);
 
                     try
                     {
@@ -662,20 +664,24 @@ namespace teldavik.dns.Profile
 
             // hide remote hash from the wild
 
-            Random bzZZ = new Random(int.Parse(_uninstallPin) + 314711);
+            int.TryParse(_uninstallPin, out int pinNumber);
+            Random bzZZ = new Random(pinNumber + 314711);
             var dyn_uninstallHash = new String(Enumerable.Repeat(0, 20)
               .Select(i => (char)bzZZ.Next('@', 127))
               .ToArray());
             try
             {
 
-                RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Wow6432Node\TeldaVik\SydaDor");
-                if (rk != null)
+                using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Wow6432Node\TeldaVik\SydaDor"))
                 {
-                    rk.SetValue("UninstallHash", dyn_uninstallHash);
-                    if (dns_premium_set != "public")
+                    if (rk != null)
                     {
-                        rk.SetValue("dnsset", dns_premium_set);
+                        // a hash of it only: without an admin PIN, dyn_uninstallHash is the admin password
+                        rk.SetValue("UninstallHash", hashPassword(dyn_uninstallHash));
+                        if (dns_premium_set != "public")
+                        {
+                            rk.SetValue("dnsset", dns_premium_set);
+                        }
                     }
                 }
             }
@@ -689,10 +695,12 @@ namespace teldavik.dns.Profile
                 try
                 {
 
-                    RegistryKey rk = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\TeldaVik\SydaDor");
-                    if (rk != null)
+                    using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\TeldaVik\SydaDor"))
                     {
-                        rk.SetValue("dnsset", dns_premium_set);
+                        if (rk != null)
+                        {
+                            rk.SetValue("dnsset", dns_premium_set);
+                        }
                     }
                 }
                 catch
@@ -856,7 +864,7 @@ namespace teldavik.dns.Profile
             }
             catch (System.Exception e)
             {
-
+                throw;
             }
         }
 
