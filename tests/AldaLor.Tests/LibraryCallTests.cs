@@ -63,6 +63,16 @@ namespace AldaLor.Tests
             Assert.EndsWith("second line", lines[1]);
             Assert.Equal("the reason", lines[2]);
 
+            // a line that can't be written leaves the log free for the next one
+            File.Delete(logger.MessageLogLocation);
+            Directory.CreateDirectory(logger.MessageLogLocation);
+            Assert.ThrowsAny<Exception>(() => logger.Info("lost line"));
+            Directory.Delete(logger.MessageLogLocation);
+            Thread next = new Thread(() => logger.Info("next line")) { IsBackground = true };
+            next.Start();
+            Assert.True(next.Join(10000));
+            Assert.EndsWith("next line", File.ReadAllText(logger.MessageLogLocation).Trim());
+
             // another program's flag is not set, nor the one for all releases
             Assert.Null(Logger.getInstance("AldaLor"));
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\TeldaVik\Net\Debug", false);

@@ -213,6 +213,8 @@ namespace BrisaNex.Tests
             Assert.Equal(new[] { Resources.admin_login_title }, boxes);
             Assert.True(childAfterWrong);
             Assert.True(pm.CurrentProfile.isParentMode);
+            Assert.False(pm.CurrentProfile.checkPassword("falsch"));
+            Assert.True(pm.CurrentProfile.checkPassword("Eltern123"));
             Assert.True(Field<MenuItem>(_app, "_quitItem").Enabled);
             Assert.True(Field<MenuItem>(_app, "_settingsItem").Enabled);
             Assert.Equal(Resources.tray_logged_in_as + " " + Resources.login_parent, Field<NotifyIcon>(_app, "_trayIcon").Text);

@@ -234,12 +234,14 @@ namespace teldavik.dns.Config
             {
                 try
                 {
-                    ServiceController sc = new ServiceController("jpds");
-                    sc.ExecuteCommand(255);
-                    sc.ExecuteCommand(129);
-                    sc.ExecuteCommand(137);
-                    sc.ExecuteCommand(254);
-                    sc.WaitForStatus(ServiceControllerStatus.Running);
+                    using (ServiceController sc = new ServiceController("jpds"))
+                    {
+                        sc.ExecuteCommand(255);
+                        sc.ExecuteCommand(129);
+                        sc.ExecuteCommand(137);
+                        sc.ExecuteCommand(254);
+                        sc.WaitForStatus(ServiceControllerStatus.Running);
+                    }
                 }
                 catch (Exception)
                 {
@@ -257,31 +259,33 @@ namespace teldavik.dns.Config
             {
                 try
                 {
-                    ServiceController sc = new ServiceController("jpds");
-                    sc.ExecuteCommand(255);
-                    sc.ExecuteCommand(129);
-
-                    switch (age)
+                    using (ServiceController sc = new ServiceController("jpds"))
                     {
+                        sc.ExecuteCommand(255);
+                        sc.ExecuteCommand(129);
 
-                        case Profile.Profile.AgeDefinition.FromYear0:
-                            sc.ExecuteCommand(138);
-                            break;
-                        case Profile.Profile.AgeDefinition.FromYear6:
-                            sc.ExecuteCommand(144);
-                            break;
-                        case Profile.Profile.AgeDefinition.FromYear12:
-                            sc.ExecuteCommand(150);
-                            break;
-                        case Profile.Profile.AgeDefinition.FromYear16:
-                            sc.ExecuteCommand(154);
-                            break;
-                        default:
-                            break;
+                        switch (age)
+                        {
+
+                            case Profile.Profile.AgeDefinition.FromYear0:
+                                sc.ExecuteCommand(138);
+                                break;
+                            case Profile.Profile.AgeDefinition.FromYear6:
+                                sc.ExecuteCommand(144);
+                                break;
+                            case Profile.Profile.AgeDefinition.FromYear12:
+                                sc.ExecuteCommand(150);
+                                break;
+                            case Profile.Profile.AgeDefinition.FromYear16:
+                                sc.ExecuteCommand(154);
+                                break;
+                            default:
+                                break;
                             
-                    }                        
-                    sc.ExecuteCommand(254);
-                    sc.WaitForStatus(ServiceControllerStatus.Running);
+                        }                        
+                        sc.ExecuteCommand(254);
+                        sc.WaitForStatus(ServiceControllerStatus.Running);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -372,95 +376,103 @@ namespace teldavik.dns.Config
             var argument = string.Join(" ", args);
 
 
-            var proc = new Process();
-            if (runElevated)
+            using (var proc = new Process())
             {
-                proc.StartInfo.Verb = "runas";
+                if (runElevated)
+                {
+                    proc.StartInfo.Verb = "runas";
+                }
+
+                proc.StartInfo.FileName = cmd;
+                proc.StartInfo.Arguments = argument;
+                if (!runElevated)
+                {
+                    proc.StartInfo.UseShellExecute = false;
+                    proc.StartInfo.RedirectStandardError = true;
+                    proc.StartInfo.RedirectStandardOutput = true;
+
+                }
+                proc.StartInfo.CreateNoWindow = true;
+                proc.Start();
+
+                var stdOut = new StringBuilder();
+                if (!runElevated)
+                {
+                    stdOut.AppendLine(proc.StandardOutput.ReadToEnd()); // <-- Read standard output
+                }
+
+                proc.WaitForExit();
+
+                var retval = stdOut.ToString();
+                return retval;
             }
-
-            proc.StartInfo.FileName = cmd;
-            proc.StartInfo.Arguments = argument;
-            if (!runElevated)
-            {
-                proc.StartInfo.UseShellExecute = false;
-                proc.StartInfo.RedirectStandardError = true;
-                proc.StartInfo.RedirectStandardOutput = true;
-
-            }
-            proc.StartInfo.CreateNoWindow = true;
-            proc.Start();
-
-            var stdOut = new StringBuilder();
-            if (!runElevated)
-            {
-                stdOut.AppendLine(proc.StandardOutput.ReadToEnd()); // <-- Read standard output
-            }
-
-            proc.WaitForExit();
-
-            var retval = stdOut.ToString();
-            return retval;
         }
 
         protected internal override void setDnsByNamedInterface(string ifname, string[] ns_servers, int age = -1)
         {
             _changeMutex.WaitOne();
-
-            var ipv4 = new List<String>();
-            var ipv6 = new List<String>();
-            foreach (var item in ns_servers)
+            try
             {
-                if (item.Contains(":"))
+                var ipv4 = new List<String>();
+                var ipv6 = new List<String>();
+                foreach (var item in ns_servers)
                 {
-                    ipv6.Add(item);
-                }
-                else
-                {
-                    ipv4.Add(item);
-                }
-            }
-
-            ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            ManagementObjectCollection moc = mc.GetInstances();
-
-            foreach (ManagementObject mo in moc)
-            {
-
-                string ip_enabled_str = mo["IPEnabled"].ToString().ToLower();
-                bool ip_enabled = false;
-                bool.TryParse(ip_enabled_str, out ip_enabled);
-                if (ip_enabled)
-                {
-                    try
+                    if (item.Contains(":"))
                     {
-                        mo["Description"].ToString();
-                        if (mo["Description"].ToString().Equals(ifname))
-                        {
-                            ManagementBaseObject newDNS = mo.GetMethodParameters("SetDNSServerSearchOrder");
-                            if (ipv4.Count > 0)
-                            {
-                                newDNS["DNSServerSearchOrder"] = ipv4.ToArray();
-                            }
-                            else
-                            {
-                                newDNS["DNSServerSearchOrder"] = null;
-                            }
-                            ManagementBaseObject setDNS = mo.InvokeMethod("SetDNSServerSearchOrder", newDNS, null);
+                        ipv6.Add(item);
+                    }
+                    else
+                    {
+                        ipv4.Add(item);
+                    }
+                }
 
-                            setDnsNetsh(ifname, ipv4.ToArray(), false);
-                            setDnsNetsh(ifname, ipv6.ToArray(), true);
+                using (ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration"))
+                using (ManagementObjectCollection moc = mc.GetInstances())
+                {
+                    foreach (ManagementObject mo in moc)
+                    {
+
+                        string ip_enabled_str = mo["IPEnabled"].ToString().ToLower();
+                        bool ip_enabled = false;
+                        bool.TryParse(ip_enabled_str, out ip_enabled);
+                        if (ip_enabled)
+                        {
+                            try
+                            {
+                                mo["Description"].ToString();
+                                if (mo["Description"].ToString().Equals(ifname))
+                                {
+                                    ManagementBaseObject newDNS = mo.GetMethodParameters("SetDNSServerSearchOrder");
+                                    if (ipv4.Count > 0)
+                                    {
+                                        newDNS["DNSServerSearchOrder"] = ipv4.ToArray();
+                                    }
+                                    else
+                                    {
+                                        newDNS["DNSServerSearchOrder"] = null;
+                                    }
+                                    ManagementBaseObject setDNS = mo.InvokeMethod("SetDNSServerSearchOrder", newDNS, null);
+
+                                    setDnsNetsh(ifname, ipv4.ToArray(), false);
+                                    setDnsNetsh(ifname, ipv6.ToArray(), true);
+                                }
+
+                            }
+                            catch (Exception)
+                            {
+                            }
+
                         }
 
-                    }
-                    catch (Exception)
-                    {
-                    }
 
+                    }
                 }
-
-
             }
-            _changeMutex.ReleaseMutex();
+            finally
+            {
+                _changeMutex.ReleaseMutex();
+            }
         }
 
 

@@ -45,7 +45,7 @@ namespace teldavik.dns.Config
             _defaultFolder = defaultFolder;
             _dnsConfigMode = AutoDetectIPs();
             _configs = new Dictionary<Profile.Profile.AgeDefinition, List<string>>();
-            loadFromFile(defaultFolder);            
+            loadFromFile();
         }
 
         public static SydaDorConfiguration getInstance(String defaultFolder)
@@ -171,7 +171,7 @@ namespace teldavik.dns.Config
             {
                 if (filename == "__default__")
                 {
-                    filename = _defaultFolder + "dnsconfig.json";
+                    filename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _defaultFolder, "dnsconfig.json");
                 }
                 content = File.ReadAllText(filename);
             }
@@ -191,7 +191,7 @@ namespace teldavik.dns.Config
             {
                 string str = (string)item["age"];
 
-                JsonObject itmip = (JsonObject)item[jsonArrayName];
+                JsonObject itmip = item.ContainsKey(jsonArrayName) ? (JsonObject)item[jsonArrayName] : null;
                 if (itmip == null)
                 {
                     itmip = (JsonObject)item["dns"];

@@ -16,8 +16,10 @@ namespace teldavik.dns.Config
             var source_url = "http://localhost/teldavik-dns/dnsconfig.current.json";
             var target_file = "/tmp/dnsconfig.1.json";
 
-            var webclient = new WebClient();
-            webclient.DownloadFile(source_url, target_file);
+            using (var webclient = new WebClient())
+            {
+                webclient.DownloadFile(source_url, target_file);
+            }
             var obj = (JsonObject)JsonValue.Parse(System.IO.File.ReadAllText(target_file));
             return false;
 

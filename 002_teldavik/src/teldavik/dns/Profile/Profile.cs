@@ -77,10 +77,6 @@ namespace teldavik.dns.Profile
 
         public bool checkPassword(string clearPassword)
         {
-            if (isParentMode)
-            {
-                return true;
-            }
             return hashPassword(clearPassword) == _password_hash;
         }
 

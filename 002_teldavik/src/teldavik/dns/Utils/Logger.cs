@@ -41,9 +41,9 @@ namespace teldavik.dns.Utils
                 int thisOne = 0;
                 try
                 {
-                    allReleases = int.Parse(rk.GetValue("AllReleaseLogging").ToString());
-                    thisOne = int.Parse(rk.GetValue(regKey).ToString());
-                    String rPath = rk.GetValue("LogFilePath").ToString();
+                    allReleases = int.Parse(rk.GetValue("AllReleaseLogging", 0).ToString());
+                    thisOne = int.Parse(rk.GetValue(regKey, 0).ToString());
+                    String rPath = rk.GetValue("LogFilePath", "").ToString();
                     if (rPath.Length > 0)
                     {
                         logFilePath = rPath;
@@ -100,12 +100,18 @@ namespace teldavik.dns.Utils
             message = now.ToShortTimeString()+":"+now.Second.ToString("00")+" #"+Thread.CurrentThread.ManagedThreadId.ToString("000")+" "+message;
            
             waitHandle.WaitOne();
-            File.AppendAllText(MessageLogLocation, message + Environment.NewLine);
-            if (ex != null)
+            try
             {
-                File.AppendAllText(MessageLogLocation, ex.Message + Environment.NewLine);
+                File.AppendAllText(MessageLogLocation, message + Environment.NewLine);
+                if (ex != null)
+                {
+                    File.AppendAllText(MessageLogLocation, ex.Message + Environment.NewLine);
+                }
             }
-            waitHandle.Set();
+            finally
+            {
+                waitHandle.Set();
+            }
            
 
         }
