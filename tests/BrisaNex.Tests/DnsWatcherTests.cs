@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Management;
 using System.Net.NetworkInformation;
@@ -140,14 +139,8 @@ namespace BrisaNex.Tests
         /// </summary>
         private string[] Restart(string answer)
         {
-            string stateFile = Path.Combine(Environment.GetEnvironmentVariable("STUBS_STATE_DIR") ?? "/tmp/teldavik-stubs", "dns");
-            byte[] config = File.ReadAllBytes(TestEnv.ConfigFile);
-            byte[] state = File.ReadAllBytes(stateFile);
             TestEnv.Stop(_app);
-            TestEnv.Reset();
-            File.WriteAllBytes(TestEnv.ConfigFile, config);
-            File.WriteAllBytes(stateFile, state);
-
+            TestEnv.Reload();
             DnsConfigManagerWin.getInstance(DnsConfigManager.RunMode.Service);
             string[] atProfileStart = null;
             ProfileManager.getInstance().OnProfileChangedEvent += (s, e) => atProfileStart = atProfileStart ?? Servers();
