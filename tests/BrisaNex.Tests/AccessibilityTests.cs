@@ -19,7 +19,7 @@ using Resources = teldavik.dns.Properties.Resources;
 namespace BrisaNex.Tests
 {
     /// <summary>
-    /// Issue 8: the client started as Program does, with the system's accessibility settings as the
+    /// The client started as Program does, with the system's accessibility settings as the
     /// user32 stand-in reads them here: a screen reader is a running process named orca, the
     /// notification duration is MESSAGE_DURATION (seconds), high contrast is a GTK_THEME named
     /// HighContrast. Speech goes to espeak-ng, found on PATH; this machine has no sound card, so the
@@ -137,7 +137,7 @@ namespace BrisaNex.Tests
         }
 
         /// <summary>
-        /// Issue 11, job 3. Mono's NotifyIcon has no ShowContextMenu, so Ctrl+J ends at the reflection call
+        /// Ctrl+J opens the tray menu. Mono's NotifyIcon has no ShowContextMenu, so Ctrl+J ends at the reflection call
         /// with a NullReferenceException, which must stay on the UI thread and leave the client running.
         /// </summary>
         [Fact]

@@ -11,7 +11,7 @@ using Xunit;
 namespace BrisaNex.Tests
 {
     /// <summary>
-    /// Issue 6: the unattended admin install, BrisaNex.exe -ai=1 -ac=FILE, run as its own process.
+    /// The unattended admin install, BrisaNex.exe -ai=1 -ac=FILE, run as its own process.
     /// </summary>
     public class AdminInstallTests : IDisposable
     {

@@ -13,7 +13,7 @@ using Xunit;
 namespace BrisaNex.Tests
 {
     /// <summary>
-    /// Issue 5, job 1: the client in its own run mode changes the DNS servers through the service jpds,
+    /// The client in its own run mode changes the DNS servers through the service jpds,
     /// which runs as its own process, installed and started as its README says.
     /// </summary>
     public class ClientServiceTests : IDisposable

@@ -16,8 +16,8 @@ using Resources = teldavik.dns.Properties.Resources;
 namespace BrisaNex.Tests
 {
     /// <summary>
-    /// Issue 5, jobs 2 and 3: the DNS watcher undoes outside changes while a child is logged in, and the
-    /// start-up check; issue 11: a trusted network pauses filtering. The watcher raises its event on the
+    /// The DNS watcher undoes outside changes while a child is logged in, and the
+    /// start-up check; a trusted network pauses filtering. The watcher raises its event on the
     /// client's UI thread, this test's, whose message loop TestEnv.WaitFor runs. The DNS changes the
     /// client asks the service for are made in the client's process: the DnsConfigManager is created in
     /// the service's run mode before the client starts, so it sets the servers itself (WMI and netsh

@@ -14,7 +14,7 @@ using Xunit;
 namespace BrisaNex.Tests
 {
     /// <summary>
-    /// Issue 7: the logged-in child's DynDNS domain is kept on the machine's address, through the
+    /// The logged-in child's DynDNS domain is kept on the machine's address, through the
     /// stand-in of the maker's service (stubs/dyndns, on the port this project's App.config names).
     /// </summary>
     public class DynDnsTests : IDisposable

@@ -21,8 +21,8 @@ using Resources = teldavik.dns.Properties.Resources;
 namespace BrisaNex.Tests
 {
     /// <summary>
-    /// Issue 4: the settings dialog, opened as a parent from the tray's Settings item as the program does,
-    /// one test per job. Edits are made as a user makes them: the field gets the focus, changes, and the
+    /// The settings dialog, opened as a parent from the tray's Settings item as the program does,
+    /// one test per task. Edits are made as a user makes them: the field gets the focus, changes, and the
     /// focus leaves it (the dialog's bindings write back on leaving).
     /// </summary>
     public class SettingsTests : IDisposable

@@ -17,7 +17,7 @@ using Resources = teldavik.dns.Properties.Resources;
 namespace BrisaNex.Tests
 {
     /// <summary>
-    /// Issue 3, jobs 1-5: first-run setup, next start, child login, parent login with recovery, quit.
+    /// First-run setup, next start, child login, parent login with recovery, quit.
     /// Each test starts the client as Program does (new AppController()) and drives its dialogs.
     /// </summary>
     public class SetupAndLoginTests : IDisposable
