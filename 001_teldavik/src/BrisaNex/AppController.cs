@@ -133,12 +133,12 @@ namespace BrisaNex
         /// </summary>
         private void GlobalKeyboardHook_KeyboardPressed(object sender, GlobalKeyboardHookEventArgs e)
         {
-            int iHKey = (int)System.Windows.Forms.Keys.J;
+            int iJKey = (int)System.Windows.Forms.Keys.J;
             int iCtrlKeyL = (int)System.Windows.Forms.Keys.LControlKey;
             int iCtrlKeyR = (int)System.Windows.Forms.Keys.RControlKey;
             int vkCode = e.KeyboardData.VirtualCode;
 
-            if (vkCode != iHKey && vkCode != iCtrlKeyL && vkCode != iCtrlKeyR)
+            if (vkCode != iJKey && vkCode != iCtrlKeyL && vkCode != iCtrlKeyR)
                 return;
                 
             // A Control key-down sets the flag and any other state of a Control key clears it, so
@@ -155,7 +155,7 @@ namespace BrisaNex
                 }
             }
 
-            if (vkCode == iHKey && ctrlDown)
+            if (vkCode == iJKey && ctrlDown)
             {
                 // NotifyIcon has no public way to open its menu, so its non-public ShowContextMenu
                 // is found by reflection and invoked; the cursor is then moved to the top-left

@@ -106,11 +106,11 @@ namespace teldavik.dns.Config
                     }
                     if (hasTeldavikLeftover == true)
                     {
-                        DnsConfiguration backupProfile = ProfileManager.getInstance().BackupConfiguration;
+                        DnsConfiguration backupConfiguration = ProfileManager.getInstance().BackupConfiguration;
                         foreach (
                             KeyValuePair<string, DnsConfigRow> row 
                                 in 
-                                backupProfile.config)
+                                backupConfiguration.config)
                         {
                             if (leftOvers.Contains(row.Value.Short)) {
                                 setDnsByNamedInterface(row.Value.Short, row.Value.DnsServers, 99);
@@ -216,7 +216,7 @@ namespace teldavik.dns.Config
 
             findActiveInterfaces();
 
-            SydaDorConfiguration x = SydaDorConfiguration.getInstance(defaultFolder
+            SydaDorConfiguration config = SydaDorConfiguration.getInstance(defaultFolder
                 , premiumDnsSet);
             List<string> servers = null;
             if (age == Profile.Profile.AgeDefinition.FromYear99)
@@ -224,7 +224,7 @@ namespace teldavik.dns.Config
                 servers = new List<string>();
             } else
             {
-                servers = x.getDnsNameservers(age);
+                servers = config.getDnsNameservers(age);
             }
             List<string> activeInterfaces = new List<string>();
             activeInterfaces.AddRange(_activeInterfaces);

@@ -348,7 +348,7 @@ namespace teldavik.dns.Profile
                 using (FileStream fs = File.OpenRead(filename))
                 {
                     byte[] b = new byte[1024];
-                    Decoder temp = new UTF8Encoding(true).GetDecoder();
+                    Decoder decoder = new UTF8Encoding(true).GetDecoder();
                     // one more for a character begun at the end of the block before
                     char[] chars = new char[b.Length + 1];
 
@@ -356,7 +356,7 @@ namespace teldavik.dns.Profile
                     int c = 0;
                     while ((c = fss.Read(b, 0, b.Length)) > 0)
                     {
-                        sb.Append(chars, 0, temp.GetChars(b, 0, c, chars, 0));
+                        sb.Append(chars, 0, decoder.GetChars(b, 0, c, chars, 0));
                     }
                     fss.Close();
                     fs.Close();
@@ -645,7 +645,7 @@ namespace teldavik.dns.Profile
 
             IniFile iniFile = new IniFile(filename);
             _uninstallPin = iniFile.Read("pin", "teldavik", "");
-            String tempPin = iniFile.Read("adminPin", "teldavik", "");
+            String adminPin = iniFile.Read("adminPin", "teldavik", "");
             string age = iniFile.Read("age", "profile", "0");
 
 
@@ -665,9 +665,9 @@ namespace teldavik.dns.Profile
             // hide remote hash from the wild
 
             int.TryParse(_uninstallPin, out int pinNumber);
-            Random bzZZ = new Random(pinNumber + 314711);
+            Random pinRandom = new Random(pinNumber + 314711);
             var dyn_uninstallHash = new String(Enumerable.Repeat(0, 20)
-              .Select(i => (char)bzZZ.Next('@', 127))
+              .Select(i => (char)pinRandom.Next('@', 127))
               .ToArray());
             try
             {
@@ -709,9 +709,9 @@ namespace teldavik.dns.Profile
                 }
             }
 
-            if (tempPin != "")
+            if (adminPin != "")
             {
-                dyn_uninstallHash = tempPin;
+                dyn_uninstallHash = adminPin;
             }
 
 
