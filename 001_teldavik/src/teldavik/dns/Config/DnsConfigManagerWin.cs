@@ -185,7 +185,6 @@ namespace teldavik.dns.Config
                         {
                             try
                             {
-                                string nss = MO["DNSServerSearchOrder"].ToString();
                                 string[] nsns = (string[])MO["DNSServerSearchOrder"];
                                 ns.AddRange(nsns);
                             }
@@ -398,7 +397,6 @@ namespace teldavik.dns.Config
                                 // looking for named name adapter only
                                 try
                                 {
-                                    string n = MO["Description"].ToString();
                                     if (MO["Description"].ToString().Equals(ifname))
                                     {
                                         // found it

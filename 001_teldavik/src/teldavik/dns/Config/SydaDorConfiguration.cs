@@ -182,7 +182,6 @@ namespace teldavik.dns.Config
             var jsonObj = (JsonObject)JsonObject.Parse(data);
             foreach (JsonObject row in (JsonArray)jsonObj["data"])
             {
-                string ageDef = (string)row["age"];
                 JsonObject servers = row.ContainsKey(arrayName) ? (JsonObject)row[arrayName] : null;
                 if (servers == null)
                 {

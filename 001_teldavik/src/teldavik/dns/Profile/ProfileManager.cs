@@ -395,7 +395,7 @@ namespace teldavik.dns.Profile
                     string savedDigest = obj["digest"].ToString().Trim(new char[1] { '\"' });
                     string rawData = objDataRoot.ToString();
                     string computedDigest = Crypto.computeSha256Hash(rawData, "<config-digest-salt>");
-                    if (savedDigest.ToString() != computedDigest)
+                    if (savedDigest != computedDigest)
                     {
                         return false;
                     }
@@ -403,8 +403,7 @@ namespace teldavik.dns.Profile
 
                     try
                     {
-                        var tempSetName = Config.SydaDorConfiguration.ReduceDnsSetName(objConfig["dns_premium_set"].ToString().Trim(new char[1] { '\"' }).Trim());
-                        _dnsPremiumSet = tempSetName;
+                        _dnsPremiumSet = Config.SydaDorConfiguration.ReduceDnsSetName(objConfig["dns_premium_set"].ToString().Trim(new char[1] { '\"' }).Trim());
                     }
                     catch (Exception e)
                     {
@@ -1116,7 +1115,7 @@ namespace teldavik.dns.Profile
                         {
                             max = item;
                         }
-                        if (((int)item.age) <= ((int)max.age))
+                        if (item.age <= max.age)
                         {
                             max = item;
                         }

@@ -189,8 +189,6 @@ namespace teldavik.dns.Config
             var jsonArrayName = ToJsonArrayName(dnsSet);
             foreach (JsonObject item in jsArr)
             {
-                string str = (string)item["age"];
-
                 JsonObject itmip = item.ContainsKey(jsonArrayName) ? (JsonObject)item[jsonArrayName] : null;
                 if (itmip == null)
                 {
