@@ -5,6 +5,7 @@ using System.Timers;
 
 using teldavik.dns.Config;
 using teldavik.dns.Profile;
+using teldavik.dns.Service;
 using Microsoft.Win32;
 
 
@@ -33,16 +34,16 @@ namespace AldaLor
         protected override void OnStart(string[] args)
         {
             _dnsConfigManager = (DnsConfigManagerWin) DnsConfigManagerWin.getInstance(DnsConfigManager.RunMode.Service, null);
-            teldavik.dns.Config.SydaDorConfiguration c = SydaDorConfiguration.getInstance("AldaLor", "public");
-            c.loadFromFile("__default__");
+            SydaDorConfiguration config = SydaDorConfiguration.getInstance("AldaLor", "public");
+            config.loadFromFile("__default__");
             //read regkey
             // HKEY_LOCAL_MACHINE\SOFTWARE\TeldaVik\SydaDor
             //if key ddf exists and if content is 43259
-            using (RegistryKey s = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\TeldaVik\SydaDor",false))
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\TeldaVik\SydaDor",false))
             {
                 try
                 {
-                    if (s != null && s.GetValue("ddf","12345").ToString() == "43259")
+                    if (key != null && key.GetValue("ddf","12345").ToString() == "43259")
                     {
                         eventLog1.WriteEntry("DDF in effect");
                         _dnsConfigManager.restoreDefaultConfiguration(true);
@@ -77,7 +78,7 @@ namespace AldaLor
         protected override void OnCustomCommand(int command)
         {
             base.OnCustomCommand(command);
-            if (command == 255)
+            if (command == (int)JpDnsService.Commands.BECLIENT)
             {
                  // start message -> reset state;
                 cmd1 = 0;
@@ -94,7 +95,7 @@ namespace AldaLor
             }
             else
             {
-                if (command == 254)   // 0xfe
+                if (command == (int)JpDnsService.Commands.BESERVICE)
                 {
                     processCmd((cmd1 == 1)?4:6,cmd2); //ip, age
                     cmd1 = -1;
@@ -103,7 +104,7 @@ namespace AldaLor
                 }
                 else
                 {
-                    cmd2 = command - 0x8a;
+                    cmd2 = command - (int)JpDnsService.Commands.SETDNS0;
                 }
                 
             }

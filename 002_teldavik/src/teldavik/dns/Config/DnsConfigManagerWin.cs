@@ -7,6 +7,7 @@ using System.ServiceProcess;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using teldavik.dns.Service;
 using teldavik.dns.Utils;
 using System.Management;
 
@@ -236,10 +237,10 @@ namespace teldavik.dns.Config
                 {
                     using (ServiceController sc = new ServiceController("jpds"))
                     {
-                        sc.ExecuteCommand(255);
-                        sc.ExecuteCommand(129);
-                        sc.ExecuteCommand(137);
-                        sc.ExecuteCommand(254);
+                        sc.ExecuteCommand((int)JpDnsService.Commands.BECLIENT);
+                        sc.ExecuteCommand((int)JpDnsService.Commands.DISABLEMONITORING);
+                        sc.ExecuteCommand((int)JpDnsService.Commands.RESTOREDNS);
+                        sc.ExecuteCommand((int)JpDnsService.Commands.BESERVICE);
                         sc.WaitForStatus(ServiceControllerStatus.Running);
                     }
                 }
@@ -261,29 +262,29 @@ namespace teldavik.dns.Config
                 {
                     using (ServiceController sc = new ServiceController("jpds"))
                     {
-                        sc.ExecuteCommand(255);
-                        sc.ExecuteCommand(129);
+                        sc.ExecuteCommand((int)JpDnsService.Commands.BECLIENT);
+                        sc.ExecuteCommand((int)JpDnsService.Commands.DISABLEMONITORING);
 
                         switch (age)
                         {
 
                             case Profile.Profile.AgeDefinition.FromYear0:
-                                sc.ExecuteCommand(138);
+                                sc.ExecuteCommand((int)JpDnsService.Commands.SETDNS0);
                                 break;
                             case Profile.Profile.AgeDefinition.FromYear6:
-                                sc.ExecuteCommand(144);
+                                sc.ExecuteCommand((int)JpDnsService.Commands.SETDNS6);
                                 break;
                             case Profile.Profile.AgeDefinition.FromYear12:
-                                sc.ExecuteCommand(150);
+                                sc.ExecuteCommand((int)JpDnsService.Commands.SETDNS12);
                                 break;
                             case Profile.Profile.AgeDefinition.FromYear16:
-                                sc.ExecuteCommand(154);
+                                sc.ExecuteCommand((int)JpDnsService.Commands.SETDNS16);
                                 break;
                             default:
                                 break;
                             
                         }                        
-                        sc.ExecuteCommand(254);
+                        sc.ExecuteCommand((int)JpDnsService.Commands.BESERVICE);
                         sc.WaitForStatus(ServiceControllerStatus.Running);
                     }
                 }
