@@ -44,13 +44,13 @@ namespace teldavik.dns.Utils
         {
             RijndaelManaged crypto = new RijndaelManaged();
 
-            ICryptoTransform desEncrypt=null;
+            ICryptoTransform encryptor=null;
             CryptoStream cryptostream=null;
            
             try
             {
-                 desEncrypt = crypto.CreateEncryptor(_key, _iv);
-                 cryptostream = new CryptoStream(outStream, desEncrypt, CryptoStreamMode.Write);
+                 encryptor = crypto.CreateEncryptor(_key, _iv);
+                 cryptostream = new CryptoStream(outStream, encryptor, CryptoStreamMode.Write);
             }
             catch (System.Exception)
             {
