@@ -405,30 +405,33 @@ namespace BrisaNex.Tests
         }
 
         private static readonly List<string> Opened = new List<string>();
+        private static bool _startPatched;
 
         private static bool RecordStart(ProcessStartInfo startInfo)
         {
+            // other processes, such as the stand-ins', still start
+            if (!startInfo.FileName.StartsWith("https://"))
+            {
+                return true;
+            }
             Opened.Add(startInfo.FileName);
             return false;
         }
 
         /// <summary>
         /// Clicks a link with Process.Start(ProcessStartInfo) recorded instead of run: Debian's Mono hands no
-        /// address to a browser, so the call itself is what can be seen.
+        /// address to a browser, so the call itself is what can be seen. Process.Start is patched once for the
+        /// whole run: patched and unpatched again for each click, it now and then crashed Mono.
         /// </summary>
         private static void ClickLink(LinkLabel link)
         {
-            Harmony harmony = new Harmony("BrisaNex.Tests");
-            harmony.Patch(typeof(Process).GetMethod("Start", new[] { typeof(ProcessStartInfo) }), new HarmonyMethod(typeof(SettingsTests), nameof(RecordStart)));
-            try
+            if (!_startPatched)
             {
-                typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+                new Harmony("BrisaNex.Tests").Patch(typeof(Process).GetMethod("Start", new[] { typeof(ProcessStartInfo) }), new HarmonyMethod(typeof(SettingsTests), nameof(RecordStart)));
+                _startPatched = true;
             }
-            finally
-            {
-                harmony.UnpatchAll("BrisaNex.Tests");
-            }
+            typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
         }
 
     }
